@@ -92,8 +92,8 @@ namespace Galralia
 
 		public NotifyIcon()
 		{
-			Visible = false;
 			create();
+			Visible = false;
 		}
 		
 		public ContextMenu ContextMenu
