@@ -138,7 +138,7 @@ namespace Galralia
                     AppDomain appDomain = AppDomain.CreateDomain("Remote");
                     try
                     {
-						int result = appDomain.ExecuteAssembly(_url, AppDomain.CurrentDomain.Evidence, args);
+						int result = appDomain.ExecuteAssembly(_url, args);
 						recover = (result > 0);
 						if (recover)
 						{
