@@ -168,6 +168,7 @@ namespace Galralia
                     }
                 }
             } while (recover);
+			icon.Dispose();
 		}
 		
 		private static void showError(NotifyIcon icon, string message, Poller poller)
