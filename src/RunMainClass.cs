@@ -55,7 +55,13 @@ namespace Galralia
 				{
 					if (proc.Id != Process.GetCurrentProcess().Id)
 					{
-						proc.Kill();
+						try
+						{
+							proc.Kill();
+						}
+						catch (Exception)
+						{
+						}
 					}
 				}
 			}
