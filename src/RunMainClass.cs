@@ -9,6 +9,7 @@ namespace Galralia
 	using System.Drawing;
 	using System.Runtime.InteropServices;
 	using System.Resources;
+	using System.Text.RegularExpressions;
 	using System.Windows.Forms;
 
 
@@ -84,6 +85,10 @@ namespace Galralia
 				newArgs = new string[(args.Length - 1)];
 				Array.Copy(args, 1, newArgs, 0, newArgs.Length);
 				args = newArgs;
+				for (int i = 0; i < args.Length; i++)
+				{
+					args[i] = "\"" + Regex.Replace(args[i], @"(\\*)(?=""|$)", "$1$1").Replace("\"", "\\\"") + "\"";
+				}
 		
 				Process.Start(Assembly.GetExecutingAssembly().Location, String.Join(" ", args));
 
