@@ -297,7 +297,7 @@ namespace Galralia
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.ADD, ref data);
 			if (!result)
 			{
-				Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 			}
 		}
 		
@@ -313,7 +313,7 @@ namespace Galralia
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.MODIFY, ref data);
 			if (!result)
 			{
-				Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 			}
 		}
 		
@@ -329,7 +329,7 @@ namespace Galralia
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.MODIFY, ref data);
 			if ((result == false))
 			{
-				Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 			}
 		}
 		
@@ -346,7 +346,7 @@ namespace Galralia
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.MODIFY, ref data);
 			if (!result)
 			{
-				Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 			}
 		}
 		
@@ -365,7 +365,7 @@ namespace Galralia
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.MODIFY, ref data);
 			if (!result)
 			{
-				Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 			}
 		}
 
@@ -379,7 +379,7 @@ namespace Galralia
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.DELETE, ref data);
 			if (!result)
 			{
-				Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 			}
 		}
 		
@@ -411,7 +411,7 @@ namespace Galralia
                 int trackPopupResult = TrackPopupMenuEx(itemPopup.Handle, TPM_RIGHTALIGN | TPM_BOTTOMALIGN | TPM_RIGHTBUTTON, p.X, p.Y, wnd, IntPtr.Zero);
 				if (trackPopupResult == 0)
 				{
-					Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+					Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 				}
                 PostMessage(wnd, 0, IntPtr.Zero, IntPtr.Zero);
             }
