@@ -137,6 +137,7 @@ namespace Galralia
            );
 
           g.FillRectangle(lb,0,0,this.Width,this.Height);
+          lb.Dispose();
         }
 		#endregion
 
