@@ -22,11 +22,10 @@ namespace Galralia
 		{
 			_rm = new ResourceManager("Galralia.Language", this.GetType().Assembly);
 
-			int index;
-            string ln=getCCLanguageCode();
-			index = System.Array.IndexOf(LanguageCodes as Array, ln);
+            string ln=getUICultureLanguageCode();
+			int index = System.Array.IndexOf(LanguageCodes, ln);
             
-			if ((index >= 0))
+			if (index >= 0)
 			{
                 _currentLanguage = index;
 			}
@@ -34,7 +33,7 @@ namespace Galralia
 			init();
 		}
 
-        private static string getCCLanguageCode()
+        private static string getUICultureLanguageCode()
         {
             string code = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName ;
             if (code == "nn" || code=="nb")
@@ -52,9 +51,9 @@ namespace Galralia
 			
 			ResourceSet resources = _rm.GetResourceSet(CultureInfo.InvariantCulture, false, false);
 			System.Collections.IDictionaryEnumerator enumerator = resources.GetEnumerator();
-			while ((enumerator.MoveNext() == true))
+			while (enumerator.MoveNext())
 			{
-				_strings[enumerator.Key.ToString()] = ((string[])(enumerator.Value))[_currentLanguage];
+				_strings[enumerator.Key.ToString()] = ((string[])enumerator.Value)[_currentLanguage];
 			}			
 		}
 		
@@ -62,7 +61,7 @@ namespace Galralia
 		{
 			get
 			{
-				if ((_instance == null))
+				if (_instance == null)
 				{
 					_instance = new Lang();
 				}
@@ -75,13 +74,13 @@ namespace Galralia
 		{
 			get
 			{
-				string[] z=(string[])_rm.GetObject("Languages");
-                for (int i = 0; i < z.Length; i++)
+				string[] codes=(string[])_rm.GetObject("Languages");
+                for (int i = 0; i < codes.Length; i++)
                 {
-                    z[i] = z[i].Trim().ToLower();
+                    codes[i] = codes[i].Trim().ToLower();
                 }
 
-				return z;
+				return codes;
 			}
 		}
 		
@@ -125,16 +124,12 @@ namespace Galralia
 		
 		public string Format(string template)
 		{
-			string formatted;
-			formatted = Regex.Replace(template, "\\{(\\d+)\\}", replace);
-			return formatted;
+			return Regex.Replace(template, "\\{(\\d+)\\}", replace);
 		}
 		
 		private string replace(Match m)
 		{
-			int index;
-			index = int.Parse(m.Groups[1].Value);
-			return this[index];
+			return this[int.Parse(m.Groups[1].Value)];
 		}
 	}
 }
