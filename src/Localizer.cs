@@ -35,13 +35,10 @@ namespace Galralia
 		{
 			foreach ( DictionaryEntry de in _controlTexts)
 			{
-					Control control;
-					string ViewText;
-					string resultText;
-					control = ((Control)(de.Key));
-					ViewText = ((string)(de.Value));
-					resultText = Regex.Replace(ViewText, "\\{(\\d+)\\}", replace);
-					if ((control.Text != resultText))
+					Control control = (Control)de.Key;
+					string template = (string)de.Value;
+					string resultText = Regex.Replace(template, "\\{(\\d+)\\}", replace);
+					if (control.Text != resultText)
 					{
 						control.Text = resultText;
 					}
@@ -52,9 +49,7 @@ namespace Galralia
 		
 		private string replace(Match m)
 		{
-			int index;
-			index = int.Parse(m.Groups[1].Value);
-			return _lang[index];
+			return _lang[int.Parse(m.Groups[1].Value)];
 		}
 	}
 }
