@@ -291,8 +291,8 @@ namespace Galralia
 			data.hWnd = base.Handle;
 			data.uID = 1;
 			data.uFlags = NotifyIcon.NIF.MESSAGE | NotifyIcon.NIF.STATE;
-			data.uCallbackMessage = 0x400;
-			data.dwState = ((NIS)(0x00000000));
+			data.uCallbackMessage = WM_CB;
+			data.dwState = 0;
 			data.dwStateMask = NotifyIcon.NIS.HIDDEN;
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.ADD, ref data);
 			if (!result)
@@ -341,7 +341,7 @@ namespace Galralia
 			data.hWnd = base.Handle;
 			data.uID = 1;
 			data.uFlags = NotifyIcon.NIF.STATE;			
-			data.dwState = ((NIS)((_visible ? 0x00000000 : 0x00000001)));
+			data.dwState = _visible ? 0 : NotifyIcon.NIS.HIDDEN;
 			data.dwStateMask = NotifyIcon.NIS.HIDDEN;
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.MODIFY, ref data);
 			if (!result)
@@ -361,7 +361,7 @@ namespace Galralia
 			data.szInfoTitle = title;
 			data.szInfo = message;
 			data.uTimeout = ((uint)(_timeout.TotalMilliseconds));
-			data.dwInfoFlags = ((NIIF)(((uint)(type) | (uint)((_sound ? 0x00000000 : TPM_VCENTERALIGN)))));
+			data.dwInfoFlags = type | (_sound ? NotifyIcon.NIIF.NONE : NotifyIcon.NIIF.NOSOUND);
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.MODIFY, ref data);
 			if (!result)
 			{
