@@ -66,12 +66,12 @@ namespace Galralia
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				_click = (((EventHandler)(Delegate.Combine(_click, value))));
+				_click = (EventHandler)Delegate.Combine(_click, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				_click = (((EventHandler)(Delegate.Remove(_click, value))));
+				_click = (EventHandler)Delegate.Remove(_click, value);
 			}
 		}
 		
@@ -80,12 +80,12 @@ namespace Galralia
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				_doubleClick = (((EventHandler)(Delegate.Combine(_doubleClick, value))));
+				_doubleClick = (EventHandler)Delegate.Combine(_doubleClick, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				_doubleClick = (((EventHandler)(Delegate.Remove(_doubleClick, value))));
+				_doubleClick = (EventHandler)Delegate.Remove(_doubleClick, value);
 			}
 		}
 		
@@ -207,7 +207,7 @@ namespace Galralia
 		{
 			if (m.Msg == WM_CB)
 			{
-                int callbackMessage = ((IntPtr)m.LParam).ToInt32();
+                int callbackMessage = m.LParam.ToInt32();
 				switch (callbackMessage)
 				{
 					case WM_RBUTTONDOWN:
@@ -285,8 +285,7 @@ namespace Galralia
 
 		private void create()
 		{
-			NOTIFYICONDATA data;
-			data = new NOTIFYICONDATA();
+			NOTIFYICONDATA data = new NOTIFYICONDATA();
 			data.cbSize = ((uint)(Marshal.SizeOf(typeof(NOTIFYICONDATA))));
 			data.hWnd = base.Handle;
 			data.uID = 1;
@@ -303,8 +302,7 @@ namespace Galralia
 		
 		private void updateIcon()
 		{
-			NOTIFYICONDATA data;
-			data = new NOTIFYICONDATA();
+			NOTIFYICONDATA data = new NOTIFYICONDATA();
 			data.cbSize = ((uint)(Marshal.SizeOf(typeof(NOTIFYICONDATA))));
 			data.hWnd = base.Handle;
 			data.uID = 1;
@@ -319,15 +317,14 @@ namespace Galralia
 		
 		private void updateToolTip()
 		{
-			NOTIFYICONDATA data;
-			data = new NOTIFYICONDATA();
+			NOTIFYICONDATA data = new NOTIFYICONDATA();
 			data.cbSize = ((uint)(Marshal.SizeOf(typeof(NOTIFYICONDATA))));
 			data.hWnd = base.Handle;
 			data.uID = 1;
 			data.uFlags = NotifyIcon.NIF.TIP;
 			data.szTip = _toolTip;
 			bool result = Shell_NotifyIcon(NotifyIcon.NIM.MODIFY, ref data);
-			if ((result == false))
+			if (!result)
 			{
 				Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 			}
@@ -335,8 +332,7 @@ namespace Galralia
 		
 		private void updateState()
 		{
-			NOTIFYICONDATA data;
-			data = new NOTIFYICONDATA();
+			NOTIFYICONDATA data = new NOTIFYICONDATA();
 			data.cbSize = ((uint)(Marshal.SizeOf(typeof(NOTIFYICONDATA))));
 			data.hWnd = base.Handle;
 			data.uID = 1;
@@ -352,8 +348,7 @@ namespace Galralia
 		
 		private void show(string title, string message, NotifyIcon.NIIF type)
 		{
-			NOTIFYICONDATA data;
-			data = new NOTIFYICONDATA();
+			NOTIFYICONDATA data = new NOTIFYICONDATA();
 			data.cbSize = ((uint)(Marshal.SizeOf(typeof(NOTIFYICONDATA))));
 			data.hWnd = base.Handle;
 			data.uID = 1;
@@ -371,8 +366,7 @@ namespace Galralia
 
 		private void destroy()
 		{
-			NOTIFYICONDATA data;
-			data = new NOTIFYICONDATA();
+			NOTIFYICONDATA data = new NOTIFYICONDATA();
 			data.cbSize = ((uint)(Marshal.SizeOf(typeof(NOTIFYICONDATA))));
 			data.hWnd = base.Handle;
 			data.uID = 1;
