@@ -81,8 +81,7 @@ namespace Galralia
 			
 			if (args[0].ToLower() == "/detach")
 			{
-				string[] newArgs;
-				newArgs = new string[(args.Length - 1)];
+				string[] newArgs = new string[args.Length - 1];
 				Array.Copy(args, 1, newArgs, 0, newArgs.Length);
 				args = newArgs;
 				for (int i = 0; i < args.Length; i++)
@@ -105,8 +104,7 @@ namespace Galralia
 			if ((args[0].ToLower().EndsWith(".exe")))
 			{
 				string program = args[0];
-				string[] newArgs;
-				newArgs = new string[(args.Length - 1)];
+				string[] newArgs = new string[args.Length - 1];
 				Array.Copy(args, 1, newArgs, 0, newArgs.Length);
 				run(program, newArgs);
 			}
@@ -115,12 +113,10 @@ namespace Galralia
 		private static void run(string program, string[] args)
 		{
 			ResourceManager resources = new ResourceManager("Galralia.gfx", typeof(RunMainClass).Assembly);
-			ContextMenu menu;
-			NotifyIcon icon;
-			menu = new ContextMenu();
-			((Menu)(menu)).MenuItems.Add("Exit", exit);
-			icon = new NotifyIcon();
-			icon.Icon = ((Icon)(resources.GetObject("Icons.Offline")));
+			ContextMenu menu = new ContextMenu();
+			menu.MenuItems.Add("Exit", exit);
+			NotifyIcon icon = new NotifyIcon();
+			icon.Icon = (Icon)resources.GetObject("Icons.Offline");
 			icon.ContextMenu = menu;
 			_url = codeUri + "/" + program;
 
